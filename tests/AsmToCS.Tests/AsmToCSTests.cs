@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using Xunit;
+using AsmImporter.Tests.Fixture;
+
+namespace AsmImporter.Tests
+{
+	/// <summary>
+	/// Runs the program as Main does, on this test assembly. All tests that swap Console.Out stay in
+	/// this one class, so that they never run in parallel.
+	/// </summary>
+	public class AsmToCSTests
+	{
+		private static readonly string m_asmFile = typeof(Square).Assembly.Location;
+
+		private static string Run(params string[] args)
+		{
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			try
+			{
+				new AsmToCS(args);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return output.ToString();
+		}
+
+		private static string Lines(params string[] lines)
+		{
+			return string.Join(Environment.NewLine, lines);
+		}
+
+		[Fact]
+		public void DumpWritesStubsToFile()
+		{
+			string outputFile = Path.GetTempFileName();
+			try
+			{
+				Assert.Equal("", Run(m_asmFile, outputFile));
+				Assert.Contains("namespace AsmImporter.Tests.Fixture", File.ReadAllText(outputFile));
+			}
+			finally
+			{
+				File.Delete(outputFile);
+			}
+		}
+
+		[Fact]
+		public void DumpWritesStubsToConsole()
+		{
+			Assert.Contains("public class Square: Shape, IShape", Run(m_asmFile));
+		}
+
+		[Fact]
+		public void VerifyPrintsPass()
+		{
+			Assert.Equal("PASS", Run("-v", m_asmFile).Trim());
+		}
+
+		[Fact]
+		public void ErrorPaths()
+		{
+			Assert.Equal(Lines("FAIL", "Error: Could not find file: missing.dll", ""), Run("missing.dll"));
+			Assert.Equal(Lines("Error: Invalid number of arguments", ""), Run("a.dll", "a.cs", "extra"));
+		}
+
+		[Fact]
+		public void WriterRules()
+		{
+			string cs = Run(m_asmFile);
+
+			Assert.Contains(Lines("namespace AsmImporter.Tests.Fixture", "{", "\tpublic enum Color", "\t{",
+				"\t\tRed, ", "\t\tGreen, ", "\t}", "}"), cs);
+			Assert.Contains(Lines("\tpublic struct Point", "\t{", "\t\tpublic Int32 X;", "\t}"), cs);
+			// IShape implies INamed, so only IShape is listed after the base type.
+			Assert.Contains("\tpublic class Square: Shape, IShape" + Environment.NewLine, cs);
+			Assert.Contains("\t\tpublic Int32[,] Cells;", cs);
+			Assert.Contains(Lines("\t\tpublic Int32 Side", "\t\t{", "\t\t\tget;", "\t\t\tset;", "\t\t}"), cs);
+			Assert.Contains(Lines("\t\tpublic class Inner: Object", "\t\t{"), cs);
+		}
+	}
+}
