@@ -29,11 +29,10 @@ namespace AsmImporter
 
 			foreach (string arg in args)
 			{
-				// An empty argument makes the index below throw before anything else runs.
 				string thisFlag = arg.ToLower();
 				// Any argument starting with '-' is a flag; only the second character is checked,
 				// so "-v" and "-verify" both turn on verification.
-				if (thisFlag[0] == '-')
+				if (thisFlag.StartsWith('-'))
 				{
 					if ((thisFlag.Length >= 2 && thisFlag[1] == 'v'))
 					{
@@ -82,7 +81,7 @@ namespace AsmImporter
 		{
 			try
 			{
-				Assembly a = Assembly.LoadFile(asmFilename);
+				Assembly a = Assembly.LoadFile(Path.GetFullPath(asmFilename));
 				Console.Out.WriteLine("PASS");
 				return true;
 			}
@@ -104,7 +103,7 @@ namespace AsmImporter
 			// and the method reports false.
 			try
 			{
-				m_asm = Assembly.LoadFile(asmFile);
+				m_asm = Assembly.LoadFile(Path.GetFullPath(asmFile));
 				Dump();			
 				Save(outputStream);
 			}

@@ -11,7 +11,9 @@ namespace AsmImporter.Tests
 	/// </summary>
 	public class AsmToCSTests
 	{
-		private static readonly string m_asmFile = typeof(Square).Assembly.Location;
+		// relative to the current folder, as a user in that folder would name it
+		private static readonly string m_asmFile =
+			Path.GetRelativePath(Directory.GetCurrentDirectory(), typeof(Square).Assembly.Location);
 
 		private static string Run(params string[] args)
 		{
@@ -65,6 +67,7 @@ namespace AsmImporter.Tests
 		public void ErrorPaths()
 		{
 			Assert.Equal(Lines("FAIL", "Error: Could not find file: missing.dll", ""), Run("missing.dll"));
+			Assert.Equal(Lines("FAIL", "Error: Could not find file: ", ""), Run(""));
 			Assert.Equal(Lines("Error: Invalid number of arguments", ""), Run("a.dll", "a.cs", "extra"));
 		}
 
