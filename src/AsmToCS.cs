@@ -131,11 +131,8 @@ namespace AsmImporter
 			{
 				foreach (Type type in m_asm.GetTypes())
 				{
-					// Types that are nested in some other way (protected, internal) still pass
-					// this test and are written again at top level.
 					if ((type.IsClass || type.IsInterface || type.IsEnum || type.IsValueType) &&
-						!type.IsNestedPrivate &&
-						!type.IsNestedPublic)
+						!type.IsNested)
 					{
 						m_csWriter.WriteClass(type);
 					}

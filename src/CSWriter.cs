@@ -35,11 +35,9 @@ namespace AsmImporter
 		{
 			set
 			{
-				// This tests the current level, not the new value, so it rejects nothing while the
-				// level starts at 0.
-				if (nIndent < 0)
+				if (value < 0)
 				{
-					throw new ArgumentOutOfRangeException("nIndent", nIndent, "Error: index out of range");
+					throw new ArgumentOutOfRangeException("nIndent", value, "Error: index out of range");
 				}
 				indentLevel = value;
 			}
@@ -226,7 +224,7 @@ namespace AsmImporter
 			Type[] nestedClasses = type.GetNestedTypes(nestedFlags);
 			foreach(Type nestedClass in nestedClasses)
 			{
-				if (nestedClass.IsClass || nestedClass.IsInterface)
+				if (nestedClass.IsClass || nestedClass.IsInterface || nestedClass.IsEnum || nestedClass.IsValueType)
 				{
 					this.WriteClass(nestedClass);
 				}
@@ -235,7 +233,7 @@ namespace AsmImporter
 			nestedClasses = type.GetNestedTypes((BindingFlags)(BindingFlags.Static | BindingFlags.NonPublic));
 			foreach(Type nestedClass in nestedClasses)
 			{
-				if (nestedClass.IsClass || nestedClass.IsInterface)
+				if (nestedClass.IsClass || nestedClass.IsInterface || nestedClass.IsEnum || nestedClass.IsValueType)
 				{
 					this.WriteClass(nestedClass);
 				}
@@ -343,11 +341,11 @@ namespace AsmImporter
 			string decl = GetVisibility(ei) + "event "  +  SafeFullTypeName(ei.EventHandlerType) + " " + ei.Name;
 			this.WriteLine(decl);
 			this.OpenBlock();
-			if (ei.GetAddMethod() != null)
+			if (ei.GetAddMethod(true) != null)
 				this.WriteLine("add{}");
-			if (ei.GetRemoveMethod() != null)
+			if (ei.GetRemoveMethod(true) != null)
 				this.WriteLine("remove{}");
-			if (ei.GetRaiseMethod() != null)
+			if (ei.GetRaiseMethod(true) != null)
 				this.WriteLine("raise{}");
 			this.CloseBlock();
 		}
@@ -374,7 +372,7 @@ namespace AsmImporter
 			ParameterInfo[] paramList = ci.GetParameters();
 
 			string ctor;
-			ctor = GetVisibility(ci) + name + "(" + WriteParameters(paramList) + ")";
+			ctor = (ci.IsStatic ? "static " : GetVisibility(ci)) + name + "(" + WriteParameters(paramList) + ")";
 
 			this.WriteLine(ctor);
 			this.OpenBlock();
@@ -390,10 +388,10 @@ namespace AsmImporter
 				string paramType = SafeTypeName(pi.ParameterType);
 				string paramName = pi.Name;
 	
-				// ByRef parameters are written as ref; out parameters are written as ref too.
+				// ByRef parameters are written as out where the parameter is out, else as ref.
 				if (pi.ParameterType.IsByRef)
 				{
-					paramType = "ref " + paramType;
+					paramType = (pi.IsOut ? "out " : "ref ") + paramType;
 				}
 
 				plist += comma + paramType + " " + paramName;
@@ -587,20 +585,20 @@ namespace AsmImporter
 		{
 			// Uses the first accessor's visibility, so get and set with different access both take
 			// that one.
-			if (i.GetAccessors().Length >= 1)
-				return GetVisibility(i.GetAccessors()[0]);
+			if (i.GetAccessors(true).Length >= 1)
+				return GetVisibility(i.GetAccessors(true)[0]);
 	
 			return "public ";
 		}
 
 		private static string GetVisibility(EventInfo i)
 		{
-			if (i.GetAddMethod() != null)
-				return GetVisibility(i.GetAddMethod());
-			if (i.GetRemoveMethod() != null)
-				return GetVisibility(i.GetRemoveMethod());
-			if (i.GetRaiseMethod() != null)
-				return GetVisibility(i.GetRaiseMethod());
+			if (i.GetAddMethod(true) != null)
+				return GetVisibility(i.GetAddMethod(true));
+			if (i.GetRemoveMethod(true) != null)
+				return GetVisibility(i.GetRemoveMethod(true));
+			if (i.GetRaiseMethod(true) != null)
+				return GetVisibility(i.GetRaiseMethod(true));
 		
 			return "public ";
 		}

@@ -84,6 +84,24 @@ namespace AsmImporter.Tests
 			Assert.Contains("\t\tpublic Int32[,] Cells;", cs);
 			Assert.Contains(Lines("\t\tpublic Int32 Side", "\t\t{", "\t\t\tget;", "\t\t\tset;", "\t\t}"), cs);
 			Assert.Contains(Lines("\t\tpublic class Inner: Object", "\t\t{"), cs);
+			// a protected nested class is written inside its parent only
+			Assert.Contains("\t\tprotected class ProtInner: Object", cs);
+			Assert.Equal(cs.IndexOf("class ProtInner"), cs.LastIndexOf("class ProtInner"));
+			Assert.Contains(Lines("\t\tprotected enum Mode", "\t\t{", "\t\t\tA, ", "\t\t}"), cs);
+			Assert.Contains(Lines("\t\tpublic struct Pair", "\t\t{", "\t\t\tpublic Int32 L;", "\t\t}"), cs);
+			Assert.Contains("\t\tpublic Boolean TryGet(String key, out Int32 value)", cs);
+			Assert.Contains("\t\tpublic Void Swap(ref Int32 other)", cs);
+			Assert.Contains("\t\tstatic Square()", cs);
+			Assert.DoesNotContain("private Square()", cs);
+			Assert.Contains("\t\tprotected Int32 Prot" + Environment.NewLine, cs);
+			Assert.Contains(Lines("\t\tprotected event EventHandler Changed", "\t\t{", "\t\t\tadd{}", "\t\t\tremove{}",
+				"\t\t}"), cs);
+		}
+
+		[Fact]
+		public void CloseBlockBelowLevelZeroThrows()
+		{
+			Assert.Throws<ArgumentOutOfRangeException>(() => new CSWriter().CloseBlock());
 		}
 	}
 }

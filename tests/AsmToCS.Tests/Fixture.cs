@@ -31,10 +31,46 @@ namespace AsmImporter.Tests.Fixture
 	{
 		public int[,] Cells;
 
+		static Square()
+		{
+		}
+
 		public int Side { get; set; }
+
+		protected int Prot { get; set; }
+
+		protected event EventHandler Changed
+		{
+			add { }
+			remove { }
+		}
+
+		public bool TryGet(string key, out int value)
+		{
+			value = 0;
+			return false;
+		}
+
+		public void Swap(ref int other)
+		{
+		}
 
 		public class Inner
 		{
+		}
+
+		protected class ProtInner
+		{
+		}
+
+		protected enum Mode
+		{
+			A
+		}
+
+		public struct Pair
+		{
+			public int L;
 		}
 	}
 }
