@@ -69,7 +69,10 @@ namespace AsmImporter
 			// dump file 
 			if (outputFile != string.Empty)
 			{
-				DumpToCS(asmFile, File.CreateText(outputFile));
+				using (StreamWriter outputStream = File.CreateText(outputFile))
+				{
+					DumpToCS(asmFile, outputStream);
+				}
 			}
 			else
 			{
@@ -85,8 +88,9 @@ namespace AsmImporter
 				Console.Out.WriteLine("PASS");
 				return true;
 			}
-			catch
+			catch (Exception e)
 			{
+				Console.Out.WriteLine("FAIL\nError: " + e.Message);
 				return false;
 			}
 		}

@@ -171,7 +171,7 @@ namespace AsmImporter
 			// The copy is edited while the original is enumerated; editing a list while
 			// enumerating it would throw.
 			ArrayList skipMemberList = (ArrayList)members.Clone();
-			// explicitly remove all members corresponding to properties
+			// explicitly remove all members corresponding to properties and events
 			foreach (MemberInfo mi in members)
 			{
 				if (mi.MemberType == MemberTypes.Property)
@@ -183,6 +183,14 @@ namespace AsmImporter
 					skipMemberList.Remove(pi.GetSetMethod(false));
 					skipMemberList.Remove(pi.GetGetMethod(true));
 					skipMemberList.Remove(pi.GetGetMethod(false));
+				}
+				else if (mi.MemberType == MemberTypes.Event)
+				{
+					EventInfo ei = (EventInfo)mi;
+					// Event accessors likewise appear only as add/remove inside the event.
+					skipMemberList.Remove(ei.GetAddMethod(true));
+					skipMemberList.Remove(ei.GetRemoveMethod(true));
+					skipMemberList.Remove(ei.GetRaiseMethod(true));
 				}
 			}
 
@@ -287,16 +295,18 @@ namespace AsmImporter
 				return;
 			}
 
-			// When several modifiers apply, they are written in the order static, sealed, virtual,
-			// abstract.
+			// When several modifiers apply, they are written in the order static, sealed, override or
+			// virtual, abstract. A virtual method that reuses its base's slot overrides it; a final one
+			// with a new slot implements an interface and is written without sealed or virtual.
 			string decl = "";
 
 			string abstractstr	= (mi.IsAbstract) ? "abstract " : string.Empty;
 			string staticstr	= (mi.IsStatic)	? "static " : string.Empty;
-			string sealedstr	= (mi.IsFinal)	? "sealed " : string.Empty;
+			bool overrides		= mi.IsVirtual && (mi.Attributes & MethodAttributes.NewSlot) == 0;
+			string sealedstr	= (mi.IsFinal && overrides)	? "sealed " : string.Empty;
 
 			
-			string virtualstr = (mi.IsVirtual) ? "virtual " : string.Empty;
+			string virtualstr = (overrides) ? "override " : (mi.IsVirtual && !mi.IsFinal) ? "virtual " : string.Empty;
 
 			decl = GetVisibility(mi) + staticstr + sealedstr + virtualstr + abstractstr;
 
@@ -452,8 +462,10 @@ namespace AsmImporter
 			}
 			else
 			{
-				if (type.FullName != null && type.Namespace != null &&
-					type.Namespace.StartsWith("<") && type.Namespace.EndsWith("<"))
+				// A constructed generic type's full name also names its arguments' assemblies, so it
+				// keeps the short name.
+				if (type.FullName != null && type.Namespace != null && !type.IsConstructedGenericType &&
+					!(type.Namespace.StartsWith("<") && type.Namespace.EndsWith(">")))
 				{
 					name = SafeTypeName(type.FullName);
 				}
@@ -528,7 +540,7 @@ namespace AsmImporter
 			else if (i.IsFamilyOrAssembly)
 				return "protected internal ";
 			else if (i.IsFamilyAndAssembly)
-				return "protected internal ";
+				return "private protected ";
 			else
 				return "private ";
 		}
@@ -544,7 +556,7 @@ namespace AsmImporter
 			else if (i.IsFamilyOrAssembly)
 				return "protected internal ";
 			else if (i.IsFamilyAndAssembly)
-				return "protected internal ";
+				return "private protected ";
 			else
 				return "private ";
 		}
@@ -559,7 +571,7 @@ namespace AsmImporter
 			else if (i.IsFamilyOrAssembly)
 				return "protected internal ";
 			else if (i.IsFamilyAndAssembly)
-				return "protected internal ";
+				return "private protected ";
 			else
 				return "private ";
 		}
@@ -575,7 +587,9 @@ namespace AsmImporter
 			else if (i.IsNestedFamORAssem)
 				return "protected internal ";
 			else if (i.IsNestedFamANDAssem)
-				return "protected internal ";
+				return "private protected ";
+			else if (i.IsNotPublic)
+				return "internal ";
 
 			return "private ";
 		}

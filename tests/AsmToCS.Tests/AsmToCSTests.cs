@@ -54,7 +54,7 @@ namespace AsmImporter.Tests
 		[Fact]
 		public void DumpWritesStubsToConsole()
 		{
-			Assert.Contains("public class Square: Shape, IShape", Run(m_asmFile));
+			Assert.Contains("public class Square: AsmImporter.Tests.Fixture.Shape", Run(m_asmFile));
 		}
 
 		[Fact]
@@ -79,23 +79,28 @@ namespace AsmImporter.Tests
 			Assert.Contains(Lines("namespace AsmImporter.Tests.Fixture", "{", "\tpublic enum Color", "\t{",
 				"\t\tRed, ", "\t\tGreen, ", "\t}", "}"), cs);
 			Assert.Contains(Lines("\tpublic struct Point", "\t{", "\t\tpublic Int32 X;", "\t}"), cs);
-			// IShape implies INamed, so only IShape is listed after the base type.
-			Assert.Contains("\tpublic class Square: Shape, IShape" + Environment.NewLine, cs);
+			// IShape implies INamed, so only IShape is listed after the base type, both by full name.
+			Assert.Contains("\tpublic class Square: AsmImporter.Tests.Fixture.Shape, AsmImporter.Tests.Fixture.IShape" +
+				Environment.NewLine, cs);
+			Assert.Contains(Lines("\tinternal class Hidden: System.Object", "\t{"), cs);
 			Assert.Contains("\t\tpublic Int32[,] Cells;", cs);
-			Assert.Contains(Lines("\t\tpublic Int32 Side", "\t\t{", "\t\t\tget;", "\t\t\tset;", "\t\t}"), cs);
-			Assert.Contains(Lines("\t\tpublic class Inner: Object", "\t\t{"), cs);
+			Assert.Contains(Lines("\t\tpublic System.Int32 Side", "\t\t{", "\t\t\tget;", "\t\t\tset;", "\t\t}"), cs);
+			Assert.Contains(Lines("\t\tpublic class Inner: System.Object", "\t\t{"), cs);
 			// a protected nested class is written inside its parent only
-			Assert.Contains("\t\tprotected class ProtInner: Object", cs);
+			Assert.Contains("\t\tprotected class ProtInner: System.Object", cs);
 			Assert.Equal(cs.IndexOf("class ProtInner"), cs.LastIndexOf("class ProtInner"));
 			Assert.Contains(Lines("\t\tprotected enum Mode", "\t\t{", "\t\t\tA, ", "\t\t}"), cs);
 			Assert.Contains(Lines("\t\tpublic struct Pair", "\t\t{", "\t\t\tpublic Int32 L;", "\t\t}"), cs);
 			Assert.Contains("\t\tpublic Boolean TryGet(String key, out Int32 value)", cs);
 			Assert.Contains("\t\tpublic Void Swap(ref Int32 other)", cs);
+			Assert.Contains("\t\tpublic override Void Draw()", cs);
+			Assert.Contains("\t\tpublic Void Grow()", cs);
 			Assert.Contains("\t\tstatic Square()", cs);
 			Assert.DoesNotContain("private Square()", cs);
-			Assert.Contains("\t\tprotected Int32 Prot" + Environment.NewLine, cs);
-			Assert.Contains(Lines("\t\tprotected event EventHandler Changed", "\t\t{", "\t\t\tadd{}", "\t\t\tremove{}",
+			Assert.Contains("\t\tprotected System.Int32 Prot" + Environment.NewLine, cs);
+			Assert.Contains(Lines("\t\tprotected event System.EventHandler Changed", "\t\t{", "\t\t\tadd{}", "\t\t\tremove{}",
 				"\t\t}"), cs);
+			Assert.DoesNotContain("add_Changed", cs);
 		}
 
 		[Fact]

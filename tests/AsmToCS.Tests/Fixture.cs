@@ -21,10 +21,14 @@ namespace AsmImporter.Tests.Fixture
 
 	public interface IShape : INamed
 	{
+		void Grow();
 	}
 
 	public class Shape
 	{
+		public virtual void Draw()
+		{
+		}
 	}
 
 	public class Square : Shape, IShape
@@ -55,6 +59,14 @@ namespace AsmImporter.Tests.Fixture
 		{
 		}
 
+		public override void Draw()
+		{
+		}
+
+		public void Grow()
+		{
+		}
+
 		public class Inner
 		{
 		}
@@ -72,5 +84,9 @@ namespace AsmImporter.Tests.Fixture
 		{
 			public int L;
 		}
+	}
+
+	internal class Hidden
+	{
 	}
 }
