@@ -164,7 +164,7 @@ namespace AsmImporter
 			this.OpenBlock(); // class body
 	
 			// declared public and non-public, static/instance members
-			BindingFlags flags = (BindingFlags)(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+			BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
 			// get an approximation of a set-difference from GetMembers and GetProperties...
 			ArrayList members = new ArrayList(type.GetMembers(flags));
@@ -228,7 +228,7 @@ namespace AsmImporter
 			}
 			
 			// write nested classes
-			BindingFlags nestedFlags = (BindingFlags)(BindingFlags.Static | BindingFlags.Public);
+			BindingFlags nestedFlags = BindingFlags.Static | BindingFlags.Public;
 			Type[] nestedClasses = type.GetNestedTypes(nestedFlags);
 			foreach(Type nestedClass in nestedClasses)
 			{
@@ -238,7 +238,7 @@ namespace AsmImporter
 				}
 			}
 
-			nestedClasses = type.GetNestedTypes((BindingFlags)(BindingFlags.Static | BindingFlags.NonPublic));
+			nestedClasses = type.GetNestedTypes(BindingFlags.Static | BindingFlags.NonPublic);
 			foreach(Type nestedClass in nestedClasses)
 			{
 				if (nestedClass.IsClass || nestedClass.IsInterface || nestedClass.IsEnum || nestedClass.IsValueType)
