@@ -84,7 +84,7 @@ namespace AsmImporter
 		{
 			try
 			{
-				Assembly a = Assembly.LoadFile(Path.GetFullPath(asmFilename));
+				Assembly.LoadFile(Path.GetFullPath(asmFilename));
 				Console.Out.WriteLine("PASS");
 				return true;
 			}
